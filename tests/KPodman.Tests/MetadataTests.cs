@@ -56,11 +56,17 @@ public class MetadataTests
         byte[] pastTheEnd = PodBytes.Pod1(("one.trk", "Truck One"));
         pastTheEnd[84 + 32] = 200;
         byte[] truncated = PodBytes.Pod1(("one.trk", "Truck One"))[..90];
+        byte[] farOffset = PodBytes.Pod1(("one.sit", "Track"));
+        farOffset[84 + 36 + 3] = 0x80;
+        byte[] hugeSize = PodBytes.Pod1(("one.trk", "Truck One"));
+        BitConverter.GetBytes(0x7FFFFFF0).CopyTo(hugeSize, 84 + 32);
         var service = new PodMetadataService();
 
         Assert.Same(PodMetadata.Empty, service.MetadataFor(System.IO.Path.Combine(dir.Path, "none.pod")));
         Assert.Same(PodMetadata.Empty, service.MetadataFor(dir.File("past.pod", pastTheEnd)));
         Assert.Same(PodMetadata.Empty, service.MetadataFor(dir.File("truncated.pod", truncated)));
+        Assert.Same(PodMetadata.Empty, service.MetadataFor(dir.File("offset.pod", farOffset)));
+        Assert.Same(PodMetadata.Empty, service.MetadataFor(dir.File("size.pod", hugeSize)));
         Assert.Equal("gone.pod", service.DisplayLabel(dir.Path, "gone.pod"));
     }
 

@@ -78,15 +78,21 @@ public class PodArchiveTests
     }
 
     [Fact]
-    public void HeadersAndTablesThatDoNotFitThrow()
+    public void HeadersTablesAndEntriesThatDoNotFitThrow()
     {
         using var dir = new TempDir();
         byte[] pod1 = PodBytes.Pod1(("a.sit", "x"));
         byte[] manyEntries = (byte[])pod1.Clone();
         manyEntries[0] = 200;
+        byte[] farOffset = (byte[])pod1.Clone();
+        farOffset[84 + 36 + 3] = 0x80;
+        byte[] hugeSize = (byte[])pod1.Clone();
+        hugeSize[84 + 32 + 3] = 0x90;
 
         Assert.Throws<PodFormatException>(() => PodArchiveReader.Read(dir.File("short.pod", pod1[..40])));
         Assert.Throws<PodFormatException>(() => PodArchiveReader.Read(dir.File("many.pod", manyEntries)));
         Assert.Throws<PodFormatException>(() => PodArchiveReader.Read(dir.File("pod2.pod", Encoding.Latin1.GetBytes("POD2 too short"))));
+        Assert.Throws<PodFormatException>(() => PodArchiveReader.Read(dir.File("offset.pod", farOffset)));
+        Assert.Throws<PodFormatException>(() => PodArchiveReader.Read(dir.File("size.pod", hugeSize)));
     }
 }

@@ -44,7 +44,7 @@ public class PreferencesTests
     public void LegacyFileIsImportedAndCopiedToTheNewPath()
     {
         using var dir = new TempDir();
-        string legacy = dir.File("JPodman/preferences.json", "{\"podLimit\": 30, \"sortMountedPods\": true}");
+        string legacy = dir.File(PreferencesStore.LegacyAppFolderName + "/preferences.json", "{\"podLimit\": 30, \"sortMountedPods\": true}");
         string path = System.IO.Path.Combine(dir.Path, "KPodman", "preferences.json");
 
         AppPreferences imported = PreferencesStore.LoadOrImport(path, legacy);

@@ -38,7 +38,7 @@ public static class PodArchiveReader
         for (long index = 0; index < count; index++)
         {
             int at = (int)(header + index * entrySize);
-            entries.Add(new PodEntry(Text(bytes, at, nameLength), UInt32(bytes, at + nameLength), UInt32(bytes, at + nameLength + 4)));
+            entries.Add(Entry(bytes, format, Text(bytes, at, nameLength), at + nameLength));
         }
         return new PodArchive(format, Text(bytes, commentAt, commentLength), bytes, entries);
     }
@@ -62,9 +62,18 @@ public static class PodArchiveReader
             int at = (int)(header + index * entrySize);
             long nameAt = names + UInt32(bytes, at);
             Require(bytes, nameAt, 0, "POD2 name");
-            entries.Add(new PodEntry(Text(bytes, (int)nameAt, bytes.Length - (int)nameAt), UInt32(bytes, at + 4), UInt32(bytes, at + 8)));
+            entries.Add(Entry(bytes, PodFormat.Pod2, Text(bytes, (int)nameAt, bytes.Length - (int)nameAt), at + 4));
         }
         return new PodArchive(PodFormat.Pod2, Text(bytes, 8, 80), bytes, entries);
+    }
+
+    /// <summary>An entry whose size and offset start at <paramref name="at"/>; its data must fit in the file.</summary>
+    private static PodEntry Entry(byte[] bytes, PodFormat format, string name, int at)
+    {
+        uint size = UInt32(bytes, at);
+        uint offset = UInt32(bytes, at + 4);
+        Require(bytes, offset, size, format + " entry " + name);
+        return new PodEntry(name, size, offset);
     }
 
     private static bool HasMagic(byte[] bytes, string magic) =>

@@ -35,8 +35,8 @@ public sealed partial class PodMetadataService
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or ArgumentException)
         {
-            // PodFormatException is an IOException; ArgumentException comes from GetEntryBytes
-            // for an entry past the end of the file.
+            // PodFormatException is an IOException; the reader raises it for an entry past the end
+            // of the file.
             metadata = PodMetadata.Empty;
         }
 

@@ -96,8 +96,8 @@ namespace KPodman.Windows.UI
 
         internal ConflictResult ConflictResultForEntries(IReadOnlyList<string> entries) => _conflictService.Detect(GameRootPath, entries, _metadataService);
 
-        /// <summary>The minimal system PODs, which sit in the game folder, as pod.ini entries.</summary>
-        internal IReadOnlyList<string> MinimalSystemPodEntriesForUse() => PreferencesSnapshot.MinimalSystemPodFiles;
+        /// <summary>The minimal system PODs that exist in the game folder, as pod.ini entries.</summary>
+        internal IReadOnlyList<string> MinimalSystemPodEntriesForUse() => PreferencesSnapshot.MinimalSystemPodFiles.Where(entry => File.Exists(ResolvedFile(entry))).ToList();
 
         /// <summary>
         /// Lets the user pick .pod files. Files inside the game folder come back relative to it,

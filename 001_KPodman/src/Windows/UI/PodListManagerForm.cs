@@ -24,7 +24,7 @@ namespace KPodman.Windows.UI {
         private readonly TextBox _editorFilter = new TextBox { Dock = DockStyle.Fill };
         private readonly TextBox _availableFilter = new TextBox { Dock = DockStyle.Fill };
         private readonly CheckBox _includeMinimalSystemPods = new CheckBox { Text = "Always include minimal system PODs", AutoSize = true };
-        private readonly Label _validation = new Label { Text = "Select or import a POD list.", AutoSize = true, Anchor = AnchorStyles.Left };
+        private readonly Label _validation = new Label { Text = "Select or import a POD list.", AutoSize = true, Dock = DockStyle.Fill };
         private AppPreferences _preferences;
         private bool _loading;
         /// <summary>
@@ -314,9 +314,6 @@ namespace KPodman.Windows.UI {
             _preferences = _preferences.WithSavedPodLists(_preferences.SavedPodLists.Where(list => list.Id != selected.Id).ToArray());
             PersistPreferences();
             LoadSavedLists();
-            _allEditorItems = Array.Empty<PodListItem>();
-            ApplyEditorFilter();
-            ReloadAvailablePodList();
         }
 
         private void SaveSelectedList() {
