@@ -87,7 +87,16 @@ public static class PreferencesStore
             return AppPreferences.Defaults();
         }
 
-        AppPreferences imported = Load(legacyPath);
+        AppPreferences imported;
+        try
+        {
+            imported = Parse(System.IO.File.ReadAllText(legacyPath, System.Text.Encoding.UTF8));
+        }
+        catch (Exception ex) when (ex is System.IO.IOException || ex is UnauthorizedAccessException || ex is ArgumentException)
+        {
+            // Nothing is saved to path, so the import is tried again on the next launch.
+            return AppPreferences.Defaults();
+        }
         try
         {
             // If this save fails, the import is repeated on the next launch.
