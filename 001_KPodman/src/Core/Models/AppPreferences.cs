@@ -234,7 +234,6 @@ public sealed record AppPreferences(
             seen.Add(resolved);
         }
 
-        var normalised = seen;
-        return normalised;
+        return seen;
     }
 }

@@ -1,5 +1,3 @@
-// File: Models/RegistryWrite.cs
-
 using System.Collections.Generic;
 
 namespace KPodman.Core.Services
