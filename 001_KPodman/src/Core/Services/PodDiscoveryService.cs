@@ -135,7 +135,7 @@ public static class PodDiscoveryService
             {
                 // A negative depth stays -1, so the recursion never reaches zero and runs through
                 // every level.
-                CollectPods(subfolder, remainingDepth < 0 ? -1 : remainingDepth - 1, pods);
+                CollectPods(subfolder, remainingDepth < 0 ? AppPreferences.UnlimitedFolderDepth : remainingDepth - 1, pods);
             }
         }
         catch (Exception exception) when (exception is IOException or UnauthorizedAccessException)

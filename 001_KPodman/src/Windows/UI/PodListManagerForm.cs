@@ -275,7 +275,7 @@ namespace KPodman.Windows.UI {
             using var dialog = new OpenFileDialog { Title = "Import pod.ini", InitialDirectory = _owner.GameRootPath };
             if (dialog.ShowDialog(this) != DialogResult.OK) return;
             try {
-                var imported = SavedPodListService.ImportPodIni(dialog.FileName, null, 999);
+                var imported = SavedPodListService.ImportPodIni(dialog.FileName, null, AppPreferences.MaxPodLimit);
                 var name = Dialogs.Prompt(this, "List name:", imported.Name);
                 if (!string.IsNullOrWhiteSpace(name)) imported = imported.WithName(name);
                 // The imported list is appended to the existing lists and then selected through
