@@ -169,14 +169,14 @@ public static class PreferencesStore
         // defaults. Example: {"systemPodFiles":["a"]} gives minimal ["a"] and the default system
         // list.
         AppPreferences defaults = AppPreferences.Defaults();
-        var legacyMinimal = Json.GetStringList(root, "minimalSystemPodFiles");
-        var legacySystem = Json.GetStringList(root, "systemPodFiles");
-        System.Collections.Generic.IReadOnlyList<string> minimal = legacyMinimal
-            ?? legacySystem
+        var storedMinimal = Json.GetStringList(root, "minimalSystemPodFiles");
+        var storedSystem = Json.GetStringList(root, "systemPodFiles");
+        System.Collections.Generic.IReadOnlyList<string> minimal = storedMinimal
+            ?? storedSystem
             ?? AppPreferences.DefaultMinimalSystemPodFiles;
-        System.Collections.Generic.IReadOnlyList<string> system = legacyMinimal is null
+        System.Collections.Generic.IReadOnlyList<string> system = storedMinimal is null
             ? AppPreferences.DefaultSystemPodFiles
-            : legacySystem ?? AppPreferences.DefaultSystemPodFiles;
+            : storedSystem ?? AppPreferences.DefaultSystemPodFiles;
 
         return new AppPreferences(
             Json.GetInt(root, "podLimit") ?? defaults.PodLimit,
